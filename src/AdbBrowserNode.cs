@@ -1,5 +1,5 @@
-using AspenTech.Adb.CsLayer;
-using AspenTech.Adb.DataModel;
+using BelneLia.Adb.CsLayer;
+using BelneLia.Adb.DataModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@
  */
 using System.Collections.ObjectModel;
 using BelneLia.Adb.Interfaces;
-using Belnelia.Adb;
+using BelneLia.Adb;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -94,7 +94,7 @@ namespace AdbBrowser
                     }
                     Title = "Adb Browser " + dlg.SafeFileName;
                     FileName = dlg.FileName;
-                    Belnelia.Adb.AdbConfigOptions.DebugLog.PathToFile = dlg.FileName;
+                    BelneLia.Adb.AdbConfigOptions.DebugLog.PathToFile = dlg.FileName;
                 }
             }
         }
