@@ -533,6 +533,77 @@ namespace AdbBrowser
         }
     }
 
+    public class AdbBrowserArrayNode : AdbBrowserNode
+    {
+        public AdbBrowserArrayNode(AdbBaseRecord record, Guid array, Type keyType, Type valueType, string name)
+        {
+            _record = record;
+            Array = array;
+            NodeName = name;
+            MyType = valueType.Name;
+            Name = String.Format("{0} ({1})", name, MyType);
+            if (Elements.Count > 0) Children.Add(new AdbBrowserNode());
+        }
+
+        protected AdbBaseRecord _record { get; set; }
+        protected Guid Array { get; set; }
+
+        // the collection that the record holds under Array, empty where it holds none
+        private IDictionary Elements { get { return (_record.ScalarReference(Array.ToString()) as IDictionary) ?? new Hashtable(); } }
+
+        public override string Value { get { return Elements.Count.ToString(); } set { base.Value = value; } }
+
+        public override XmlElement Description
+        {
+            get
+            {
+                if (_doc == null)
+                {
+                    _doc = new XmlDocument();
+                    _doc.LoadXml("<data/>");
+                    AddRow("Name", NodeName, "string");
+                    OnExpand();
+                    foreach (AdbBrowserNode child in Children)
+                    {
+                        AddRow(child.NodeName, child.Value, child.MyType);
+                    }
+                }
+                return _doc.DocumentElement;
+            }
+        }
+
+        private void AddRow(string attr, string val, string typ)
+        {
+            XmlElement row = _doc.CreateElement("row");
+            _doc.DocumentElement.AppendChild(row);
+            XmlElement item = _doc.CreateElement("attr");
+            item.InnerText = attr;
+            row.AppendChild(item);
+            item = _doc.CreateElement("val");
+            item.InnerText = val;
+            row.AppendChild(item);
+            item = _doc.CreateElement("typ");
+            item.InnerText = typ;
+            row.AppendChild(item);
+        }
+
+        public override void OnExpand()
+        {
+            if (Children.Count == 1 && Children[0].Name == null)
+            {
+                Children.Clear();
+                foreach (DictionaryEntry element in Elements)
+                {
+                    string key = element.Key.ToString();
+                    if (element.Value is AdbBaseRecord)
+                        Children.Add(new AdbBrowserRecordNode((AdbBaseRecord)element.Value, key, null));
+                    else
+                        Children.Add(new AdbBrowserNode() { Name = key, NodeName = key, Value = (element.Value == null ? "null" : element.Value.ToString()), MyType = MyType });
+                }
+            }
+        }
+    }
+
     public class AdbBrowserIORealNode : AdbBrowserArrayNode
     {
         public AdbBrowserIORealNode(AdbBaseRecord record, Guid ioId, string name) : base(record, ioId, typeof(string), typeof(double?), name)
