@@ -87,6 +87,17 @@ namespace AdbBrowser
                 return _doc.DocumentElement;
             }
         }
+
+        /// <summary>
+        /// The rows of Description, which the property grid shows.
+        /// </summary>
+        public XmlNodeList Properties
+        {
+            get
+            {
+                return Description.SelectNodes("row");
+            }
+        }
     }
 
     public class AdbBrowserRecordNode : AdbBrowserNode
