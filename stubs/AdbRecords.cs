@@ -51,7 +51,7 @@ namespace BelneLia.Adb.CsLayer
         public object ScalarReference(string id)
         {
             Guid guid = new Guid(id);
-            FieldInfo field = GetType().GetFields().FirstOrDefault(f => Ident(f) != null && Ident(f).Id == guid);
+            FieldInfo field = GetType().GetFields().FirstOrDefault(f => Ident(f)?.Id == guid);
             return field == null ? null : field.GetValue(this);
         }
 
