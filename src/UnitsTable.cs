@@ -116,9 +116,12 @@ namespace AdbBrowser
 
     public class UnitConverter : IMultiValueConverter
     {
+        private UnitConv _shown;
+
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             string sval = null;
+            _shown = null;
 
             if (values != null && values[0] != DependencyProperty.UnsetValue)
             {
@@ -134,6 +137,7 @@ namespace AdbBrowser
                 Int32.TryParse((string) values[1], out si) && Int32.TryParse((string) values[2], out di))
             {
                 UnitConv c = UnitsTable.Rows[di].Columns[si];
+                _shown = c;
                 sval = ((dval - c.B) / c.A).ToString();
             }
             return sval;
@@ -141,11 +145,11 @@ namespace AdbBrowser
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            object[] ret = new object[3];
+            object[] ret = new object[] { Binding.DoNothing, Binding.DoNothing, Binding.DoNothing };
             double dval;
             if (value != null && value != DependencyProperty.UnsetValue && Double.TryParse((string)value, out dval))
             {
-                ret[0] = dval.ToString();
+                ret[0] = (_shown == null ? dval : dval * _shown.A + _shown.B).ToString();
             }
             return ret;
         }
