@@ -21,7 +21,7 @@ using Microsoft.Win32;
 namespace AdbBrowser
 {
     /// <summary>
-    /// implements _main window
+    /// implements the main window
     /// </summary>
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
@@ -46,21 +46,21 @@ namespace AdbBrowser
             {
                 string path = tokens[1];
                 // Strips surrounding quotes, so "\"a b.ads\"" becomes a b.ads.
-                string FilePath = path.Trim('"');
-                iAdbTop = BelneLia.Adb.CsLayer.AdbTop.OpenCreate(FilePath, false, true);
+                string filePath = path.Trim('"');
+                iAdbTop = BelneLia.Adb.CsLayer.AdbTop.OpenCreate(filePath, false, true);
                 
                 if (iAdbTop != null)
                 {
                     // If the top record is not this concrete type, the tree stays empty but the
                     // title and FileName are still set.
-                    var AdbTop1 = iAdbTop.TopRecord() as BelneLia.Adb.CsLayer.AdbBaseRecord;
-                    if (AdbTop1 != null)
+                    var topRecord = iAdbTop.TopRecord() as BelneLia.Adb.CsLayer.AdbBaseRecord;
+                    if (topRecord != null)
                     {
-                        Root.Add(new AdbBrowserRecordNode(AdbTop1, "Top", null));
+                        Root.Add(new AdbBrowserRecordNode(topRecord, "Top", null));
                         
                     }
-                    Title = "Adb Browser " + System.IO.Path.GetFileName(FilePath);
-                    FileName = FilePath;
+                    Title = "Adb Browser " + System.IO.Path.GetFileName(filePath);
+                    FileName = filePath;
                 }
             }
         }
@@ -87,10 +87,10 @@ namespace AdbBrowser
                 iAdbTop = BelneLia.Adb.CsLayer.AdbTop.OpenCreate(dlg.FileName, false, true);
                 if (iAdbTop != null)
                 {
-                    var AdbTop1 = iAdbTop.TopRecord() as BelneLia.Adb.CsLayer.AdbBaseRecord;
-                    if (AdbTop1 != null)
+                    var topRecord = iAdbTop.TopRecord() as BelneLia.Adb.CsLayer.AdbBaseRecord;
+                    if (topRecord != null)
                     {
-                        Root.Add(new AdbBrowserRecordNode(AdbTop1, "Top", null));
+                        Root.Add(new AdbBrowserRecordNode(topRecord, "Top", null));
                     }
                     Title = "Adb Browser " + dlg.SafeFileName;
                     FileName = dlg.FileName;
@@ -185,7 +185,7 @@ namespace AdbBrowser
         {
             if (iAdbTop != null)
             {
-                var n = (iAdbTop as BelneLia.Adb.CsLayer.AdbTop).Compact();
+                (iAdbTop as BelneLia.Adb.CsLayer.AdbTop).Compact();
             }
         }
     }
