@@ -127,8 +127,8 @@ namespace AdbBrowser
             if (_record != null)
             {
                 NodeName = name;
-                string[] fields = _record.GetType().ToString().Split(new char[] { '.' });
-                MyType = fields[fields.Length - 1];
+                string[] nameParts = _record.GetType().ToString().Split(new char[] { '.' });
+                MyType = nameParts[nameParts.Length - 1];
                 Name = String.Format("{0} ({1})", name, MyType);
             }
             else
@@ -402,8 +402,8 @@ namespace AdbBrowser
                if (_record != null)
                {
                    NodeName = name;
-                   string[] fields = _record.GetType().ToString().Split(new char[] { '.' });
-                   MyType = fields[fields.Length - 1];
+                   string[] nameParts = _record.GetType().ToString().Split(new char[] { '.' });
+                   MyType = nameParts[nameParts.Length - 1];
                    Name = String.Format("{0} ({1})", name, MyType);
                }
                else
@@ -490,18 +490,18 @@ namespace AdbBrowser
                                         }
                                     }
                                 }
-                                string s = dr.Field<string>("WetDry");
+                                string wetDry = dr.Field<string>("WetDry");
 
                                 var pb = dr.Field<double>("PressureBasis");
-                                string s1 = (pb == 1e29 ? "" : pb.ToString(CultureInfo.InvariantCulture).Replace('.', '_'));
+                                string pbText = (pb == 1e29 ? "" : pb.ToString(CultureInfo.InvariantCulture).Replace('.', '_'));
 
                                 var tb = dr.Field<double>("TempBasis");
-                                string s2 = (tb == 1e29 ? "" : tb.ToString(CultureInfo.InvariantCulture).Replace('.', '_'));
+                                string tbText = (tb == 1e29 ? "" : tb.ToString(CultureInfo.InvariantCulture).Replace('.', '_'));
 
                                 var lvpct = dr.Field<double>("LVPct");
-                                string s3 = (lvpct == 1e29 ? "" : lvpct.ToString(CultureInfo.InvariantCulture).Replace('.', '_'));
+                                string lvpctText = (lvpct == 1e29 ? "" : lvpct.ToString(CultureInfo.InvariantCulture).Replace('.', '_'));
 
-                                item.InnerText = String.Format("{0},{1},{2},{3},{4},{5},{6},{7}", dr.Field<string>("Name"), dr.Field<string>("Substream"), dr.Field<string>("Phase"), compid, s, s1, s2, s3);
+                                item.InnerText = String.Format("{0},{1},{2},{3},{4},{5},{6},{7}", dr.Field<string>("Name"), dr.Field<string>("Substream"), dr.Field<string>("Phase"), compid, wetDry, pbText, tbText, lvpctText);
                                 row.AppendChild(item);
 
                                 if (table.Columns.Contains("Units") && table.Columns["Units"].DataType == typeof(string))
