@@ -100,9 +100,9 @@ namespace AdbBrowser
             }
 
             CurrentUnitsSet = new int[lastRow + 1];
-            for (int ixx = 1; ixx <= lastRow; ++ixx)
+            for (int i = 1; i <= lastRow; ++i)
             {
-                CurrentUnitsSet[ixx] = 1;
+                CurrentUnitsSet[i] = 1;
             }
         }
 
